@@ -57,7 +57,7 @@ namespace PccPlus.Core
 			string dataFile = aTemplate.ResourcePath() + "\\data.txt";
 			StreamWriter writer = new StreamWriter(dataFile, false, System.Text.Encoding.Default);
 
-			WriteKeys(writer);
+			WriteValues(writer);
 			writer.Write("\r\n");
 
 			WriteDelimiterRow(writer);

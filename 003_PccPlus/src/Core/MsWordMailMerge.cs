@@ -396,6 +396,11 @@ namespace PccPlus.Core
 		/// </summary>
 		public override bool TearDown()
 		{
+			// An earlier step failed before SetUp started Word: there is nothing to close.
+			if (word == null)
+			{
+				return true;
+			}
 			log.Debug("Closing MS Word document");
 			
 			//Close word doc

@@ -8,7 +8,7 @@ namespace PccPlus.Core
 	/// <summary>
 	/// Summary description for PccTemplatePlugInBase.
 	/// </summary>
-	public class PccTemplatePlugInBase
+	public class PccTemplatePlugInBase : PccTemplatePlugIn
 	{
 		private PccPlusTemplate m_template;
 		/// <summary>
@@ -56,6 +56,28 @@ namespace PccPlus.Core
 		public virtual PccPlusTemplate Template()
 		{
 			return m_template;
+		}
+
+		// The plug-in steps do nothing here but keep the template; merge and print are asked for.
+		public virtual void FormSetup(PccPlusTemplate aTemplate)
+		{
+			Template(aTemplate);
+		}
+
+		public virtual void FormTearDown() {}
+		public virtual void MergeSetup(PccPlusMailMerge aMerge) {}
+		public virtual void MergeTearDown(PccPlusMailMerge aMerge) {}
+		public virtual void PrintSetup() {}
+		public virtual void PrintTearDown() {}
+
+		public virtual bool RequiresPrint()
+		{
+			return true;
+		}
+
+		public virtual bool RequiresMerge()
+		{
+			return true;
 		}
 	}
 }

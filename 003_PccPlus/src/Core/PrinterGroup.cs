@@ -35,14 +35,14 @@ namespace PccPlus.Core
         {
             int index = m_printers.IndexOf(aPrinter);
             m_printers.Remove(aPrinter);
-            m_printers.Insert(index + 1, aPrinter);
+            m_printers.Insert(Math.Min(index + 1, m_printers.Count), aPrinter);
         }
 
         public void IncreasePriority(Printer aPrinter)
         {
             int index = m_printers.IndexOf(aPrinter);
             m_printers.Remove(aPrinter);
-            m_printers.Insert(index - 1, aPrinter);
+            m_printers.Insert(Math.Max(index - 1, 0), aPrinter);
         }
 
         public void AddPrinter(Printer aPrinter)

@@ -95,7 +95,7 @@ namespace PccPlus.Service
 
                 if (tPlugIn.RequiresPrint() == true)
                 {
-                    merge.Print(null);
+                    merge.Print((Printer)null);
                     tPlugIn.PrintTearDown();
                 }
 

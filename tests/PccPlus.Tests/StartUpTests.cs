@@ -1,0 +1,44 @@
+using System.IO;
+using System.Net.Sockets;
+using System.Windows.Forms;
+using PccPlus.UI;
+using Xunit;
+
+namespace PccPlus.Tests
+{
+    public class StartUpTests
+    {
+        public static void Click(Form aWindow, string aButton)
+        {
+            ((Button)aWindow.Controls.Find(aButton, true)[0]).PerformClick();
+        }
+
+        [Fact]
+        public void TheWindowLoadsTheSettingsAndStartsAndStopsTheService()
+        {
+            using (Service service = new Service())
+            {
+                int port = Service.FreePort();
+                File.WriteAllText(Path.Combine(service.Dir, "PccPlusService.xml"),
+                    "<PccPlusService ServicePort=\"" + port + "\"><PrintGroups><PrinterGroup Name=\"Clinic\" GroupID=\"G1\" /></PrintGroups></PccPlusService>");
+                using (MainWindow window = new MainWindow(service.Dir))
+                {
+                    window.Show();
+                    Click(window, "Start");
+                    Service.WaitUntilListening(port);
+                    Assert.Equal(Tuple("G1|Clinic", "0"), service.Session("PRINT_GRP_SYNC", null, port));
+                    Click(window, "Stop");
+                    Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", port));
+                    File.Delete(Path.Combine(service.Dir, "PccPlusService.xml"));
+                    Click(window, "Save");
+                    Assert.Contains("GroupID=\"G1\"", File.ReadAllText(Path.Combine(service.Dir, "PccPlusService.xml")));
+                }
+            }
+        }
+
+        private static System.Tuple<string, string> Tuple(string aBody, string anEnd)
+        {
+            return System.Tuple.Create(aBody, anEnd);
+        }
+    }
+}
