@@ -70,8 +70,11 @@ namespace PccPlus.Tests
         /// <summary>The printed documents of a printer.</summary>
         public List<string> Printed(string aPrinter)
         {
+            // The stand-ins name each document after the time it was printed.
+            string[] files = Directory.GetFiles(Path.Combine(Dir, "printers", aPrinter), "*.txt");
+            Array.Sort(files);
             List<string> printed = new List<string>();
-            foreach (string file in Directory.GetFiles(Path.Combine(Dir, "printers", aPrinter), "*.txt"))
+            foreach (string file in files)
                 printed.Add(File.ReadAllText(file));
             return printed;
         }
