@@ -19,7 +19,7 @@ namespace PccPlus.Tests
         {
             File.Copy(typeof(Pedb).Assembly.Location, Path.Combine(aService.Dir, "data", "pedb_plugin.dll"));
             // Image.Save, unlike File.Copy under MONO_IOMAP, writes the name as it stands.
-            foreach (string gif in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data"), "*.gif"))
+            foreach (string gif in Directory.GetFiles(Path.Combine(Path.GetDirectoryName(typeof(PedbTests).Assembly.Location), "data"), "*.gif"))
                 using (Image image = Image.FromFile(gif))
                     image.Save(ImagePath + @"\" + Path.GetFileName(gif), ImageFormat.Gif);
             aService.AddPrinter("G1", "Front");
