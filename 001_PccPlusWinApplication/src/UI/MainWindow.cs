@@ -48,6 +48,10 @@ namespace PccPlus.UI
 			}
 
 			Text = "PCC+ Print Service";
+			m_groups.Name = "Groups";
+			m_groupLabel.Name = "GroupLabel";
+			m_groupId.Name = "GroupId";
+			m_installedPrinters.Name = "InstalledPrinters";
 			Width = 560;
 			Height = 420;
 			FlowLayoutPanel buttons = new FlowLayoutPanel();
