@@ -42,21 +42,21 @@ namespace PccPlus.Tests
                     window.Show();
                     Find<TextBox>(window, "GroupLabel").Text = "Clinic";
                     Find<TextBox>(window, "GroupId").Text = "G1";
-                    StartUpTests.Click(window, "Add group");
+                    Service.Click(window, "Add group");
                     foreach (string printer in new[] { "Alpha", "Beta", "Gamma" })
                     {
                         Find<ComboBox>(window, "InstalledPrinters").SelectedItem = printer;
-                        StartUpTests.Click(window, "Add printer");
+                        Service.Click(window, "Add printer");
                     }
                     SelectPrinter(window, 1);
-                    StartUpTests.Click(window, "Up");
+                    Service.Click(window, "Up");
                     SelectPrinter(window, 1);
-                    StartUpTests.Click(window, "Remove printer");
+                    Service.Click(window, "Remove printer");
                     SelectPrinter(window, 0);
-                    StartUpTests.Click(window, "Up");
+                    Service.Click(window, "Up");
                     SelectPrinter(window, 1);
-                    StartUpTests.Click(window, "Down");
-                    StartUpTests.Click(window, "Save");
+                    Service.Click(window, "Down");
+                    Service.Click(window, "Save");
                 }
                 Assert.Equal(new[] { "Beta", "Gamma" }, SavedPrinters(service, "G1"));
             }

@@ -37,6 +37,11 @@ namespace PccPlus.Tests
             File.WriteAllText(Path.Combine(Dir, "templates", "Visit_template.doc"), "Name: «name» Chart: «chart»");
         }
 
+        public static void Click(System.Windows.Forms.Form aWindow, string aButton)
+        {
+            ((System.Windows.Forms.Button)aWindow.Controls.Find(aButton, true)[0]).PerformClick();
+        }
+
         public static int FreePort()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);

@@ -1,6 +1,5 @@
 using System.IO;
 using System.Net.Sockets;
-using System.Windows.Forms;
 using PccPlus.UI;
 using Xunit;
 
@@ -8,11 +7,6 @@ namespace PccPlus.Tests
 {
     public class StartUpTests
     {
-        public static void Click(Form aWindow, string aButton)
-        {
-            ((Button)aWindow.Controls.Find(aButton, true)[0]).PerformClick();
-        }
-
         [Fact]
         public void TheWindowLoadsTheSettingsAndStartsAndStopsTheService()
         {
@@ -24,13 +18,13 @@ namespace PccPlus.Tests
                 using (MainWindow window = new MainWindow(service.Dir))
                 {
                     window.Show();
-                    Click(window, "Start");
+                    Service.Click(window, "Start");
                     Service.WaitUntilListening(port);
                     Assert.Equal(Tuple("G1|Clinic", "0"), service.Session("PRINT_GRP_SYNC", null, port));
-                    Click(window, "Stop");
+                    Service.Click(window, "Stop");
                     Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", port));
                     File.Delete(Path.Combine(service.Dir, "PccPlusService.xml"));
-                    Click(window, "Save");
+                    Service.Click(window, "Save");
                     Assert.Contains("GroupID=\"G1\"", File.ReadAllText(Path.Combine(service.Dir, "PccPlusService.xml")));
                 }
             }

@@ -62,6 +62,7 @@ namespace PccPlus.UI
 			AddButton(buttons, "Save", delegate { m_installation.SaveToDocument(m_settingsFile); });
 			buttons.Controls.Add(m_status);
 			m_status.AutoSize = true;
+			buttons.Controls.Add(new Label { Text = "Group label, id:", AutoSize = true });
 			buttons.Controls.Add(m_groupLabel);
 			buttons.Controls.Add(m_groupId);
 			AddButton(buttons, "Add group", AddGroup);
