@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Forms;
 using PccPlus.Core;
@@ -106,8 +107,20 @@ namespace PccPlus.UI
 			{
 				return;
 			}
-			m_server = m_installation.CreateSocketServer();
-			Thread thread = new Thread(m_server.StartUp);
+			SocketServer server = m_installation.CreateSocketServer();
+			m_server = server;
+			// A port in use fails here; the window then shows the service stopped.
+			Thread thread = new Thread(delegate()
+			{
+				try
+				{
+					server.StartUp();
+				}
+				catch (SocketException ex)
+				{
+					m_installation.Log().Debug("Unable to start the service", ex);
+				}
+			});
 			thread.IsBackground = true;
 			thread.Start();
 			// StartUp marks the server running once it listens.
