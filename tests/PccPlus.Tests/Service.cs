@@ -181,6 +181,7 @@ namespace PccPlus.Tests
             if (m_server != null)
                 m_server.Shutdown();
             Environment.SetEnvironmentVariable("STUB_WORD_VERSION", null);
+            Directory.Delete(Dir, true);
         }
     }
 }
