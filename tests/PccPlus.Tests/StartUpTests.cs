@@ -20,7 +20,7 @@ namespace PccPlus.Tests
                     window.Show();
                     Service.Click(window, "Start");
                     Service.WaitUntilListening(port);
-                    Assert.Equal(Tuple("G1|Clinic", "0"), service.Session("PRINT_GRP_SYNC", null, port));
+                    Assert.Equal(System.Tuple.Create("G1|Clinic", "0"), service.Session("PRINT_GRP_SYNC", null, port));
                     Service.Click(window, "Stop");
                     Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", port));
                     File.Delete(Path.Combine(service.Dir, "PccPlusService.xml"));
@@ -28,11 +28,6 @@ namespace PccPlus.Tests
                     Assert.Contains("GroupID=\"G1\"", File.ReadAllText(Path.Combine(service.Dir, "PccPlusService.xml")));
                 }
             }
-        }
-
-        private static System.Tuple<string, string> Tuple(string aBody, string anEnd)
-        {
-            return System.Tuple.Create(aBody, anEnd);
         }
     }
 }
