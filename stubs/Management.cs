@@ -11,16 +11,20 @@ namespace System.Management
         public object Value { get; set; }
     }
 
-    public class ManagementObject
+    // Nothing here holds a resource; Dispose is there for the callers' using blocks.
+    public class ManagementObject : IDisposable
     {
         public Dictionary<string, PropertyData> Properties { get; } = new Dictionary<string, PropertyData>();
+
+        public void Dispose() {}
     }
 
-    public class ManagementObjectCollection : List<ManagementObject>
+    public class ManagementObjectCollection : List<ManagementObject>, IDisposable
     {
+        public void Dispose() {}
     }
 
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         private readonly string query;
 
@@ -44,5 +48,7 @@ namespace System.Management
             }
             return printers;
         }
+
+        public void Dispose() {}
     }
 }

@@ -198,6 +198,10 @@ namespace PccPlus.PlugIn.Pedb
                 {
                     // Fresh templates replace the partly drawn ones, so any bad record yields
                     // blank charts rather than a partial plot.
+                    bmiAndFocGraphObject.Dispose();
+                    bmiAndFocGraphImage.Dispose();
+                    graphObject.Dispose();
+                    graphImage.Dispose();
                     bmiAndFocGraphImage = LoadGifImage(imagePath + @"\" + bmiAndFocGraphFilename);
                     bmiAndFocGraphObject = Graphics.FromImage(bmiAndFocGraphImage);
 
@@ -209,7 +213,13 @@ namespace PccPlus.PlugIn.Pedb
                 }
 
                 bmiAndFocGraphImage.Save(imagePath + @"\FOCnBMI.bmp", System.Drawing.Imaging.ImageFormat.Bmp);
-                graphImage.Save(imagePath + @"\WHGraph.bmp");
+                graphImage.Save(imagePath + @"\WHGraph.bmp", System.Drawing.Imaging.ImageFormat.Bmp);
+                bmiAndFocGraphObject.Dispose();
+                bmiAndFocGraphImage.Dispose();
+                graphObject.Dispose();
+                graphImage.Dispose();
+                aFont.Dispose();
+                aPen.Dispose();
                 return;
             }
 
@@ -306,12 +316,17 @@ namespace PccPlus.PlugIn.Pedb
                     // in its place.
                     if (age < 24)
                     {
+                        noGraphObject.Dispose();
                         noGraphImage.Dispose();
                         noGraphImage = LoadGifImage(imagePath + @"\" + noGraph);
                     }
                 }
                 catch (Exception e)
                 {
+                    noGraphObject.Dispose();
+                    noGraphImage.Dispose();
+                    graphObject.Dispose();
+                    graphImage.Dispose();
                     noGraphImage = LoadGifImage(imagePath + @"\" + bmiAndFocGraphFilename);
                     noGraphObject = Graphics.FromImage(noGraphImage);
 
@@ -322,8 +337,14 @@ namespace PccPlus.PlugIn.Pedb
                         "Unable to generate graphs, defaulting to blank graphs", e);
                 }
 
-                graphImage.Save(imagePath + @"\WHGraph.bmp");
-                noGraphImage.Save(imagePath + @"\FOCnBMI.bmp");
+                graphImage.Save(imagePath + @"\WHGraph.bmp", System.Drawing.Imaging.ImageFormat.Bmp);
+                noGraphImage.Save(imagePath + @"\FOCnBMI.bmp", System.Drawing.Imaging.ImageFormat.Bmp);
+                noGraphObject.Dispose();
+                noGraphImage.Dispose();
+                graphObject.Dispose();
+                graphImage.Dispose();
+                aFont.Dispose();
+                aPen.Dispose();
             }
         }
 

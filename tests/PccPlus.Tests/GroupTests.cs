@@ -62,6 +62,16 @@ namespace PccPlus.Tests
             }
         }
 
+        [Fact]
+        public void MovingAPrinterThatIsNotInTheGroupLeavesTheGroupAsItWas()
+        {
+            PrinterGroup group = new PrinterGroup("Clinic", "G1");
+            group.AddPrinter(new Printer("Alpha"));
+            group.IncreasePriority(new Printer("Other"));
+            group.DecreasePriority(new Printer("Other"));
+            Assert.Equal(new object[] { new Printer("Alpha") }, group.Printers().ToArray());
+        }
+
         private static void Execute(OdbcConnection aConnection, string aSql, params object[] values)
         {
             using (OdbcCommand command = new OdbcCommand(aSql, aConnection))

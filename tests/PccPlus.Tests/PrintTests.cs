@@ -65,7 +65,8 @@ namespace PccPlus.Tests
                 service.Start();
                 string form = "Visit^Visit^%G1^1001;1^Jane^1001";
                 Assert.Equal("-6-7", service.Print(form, form.Length + 1));
-                Assert.NotEqual("0", service.Print(KeyValueForm("template", "Absent", "group", "G1", "printer", "1;1")));
+                // Word could not open the template: its COM error, not one from quitting Word.
+                Assert.Equal("-12", service.Print(KeyValueForm("template", "Absent", "group", "G1", "printer", "1;1")));
                 Assert.Empty(service.Printed("Front"));
             }
         }
@@ -100,6 +101,25 @@ namespace PccPlus.Tests
                 Assert.Equal("0", service.Print(KeyValueForm("template", "Card.pub", "group", "G1", "printer", "7;1", "name", "Ann")));
                 Assert.Equal(new[] { "Card for Ann" }, service.Printed("Front").ToArray());
             }
+        }
+
+        private class NoPrint : PccTemplatePlugInBase
+        {
+            public override bool RequiresPrint()
+            {
+                return false;
+            }
+        }
+
+        [Fact]
+        public void TheFormIsPrintedWhenAPlugInOrNoPlugInAsksForIt()
+        {
+            PccPlugPlugInCollection plugIns = new PccPlugPlugInCollection();
+            Assert.True(plugIns.RequiresPrint());
+            plugIns.AddPlugIn(new NoPrint());
+            Assert.False(plugIns.RequiresPrint());
+            plugIns.AddPlugIn(new PccDefaultFormProcessor());
+            Assert.True(plugIns.RequiresPrint());
         }
 
         [Fact]

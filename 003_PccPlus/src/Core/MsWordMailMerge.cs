@@ -403,8 +403,11 @@ namespace PccPlus.Core
 			}
 			log.Debug("Closing MS Word document");
 			
-			//Close word doc
-			word.ActiveDocument.Close(ref refFalse,ref nil, ref nil);
+			//Close word doc, when SetUp got as far as opening the template
+			if (doc != null)
+			{
+				word.ActiveDocument.Close(ref refFalse,ref nil, ref nil);
+			}
 
 			log.Debug("Quiting MS Word");
 			//Close word application

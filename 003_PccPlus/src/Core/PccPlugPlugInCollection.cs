@@ -79,7 +79,8 @@ namespace PccPlus.Core
 					return true;
 				}
 			}
-			return true;
+			// With no plug-ins the form is printed as usual.
+			return m_plugins.Count == 0;
 		}
 
 		public bool RequiresMerge()

@@ -137,11 +137,16 @@ namespace PccPlus.Core
                 ArrayList printers = new ArrayList();
 
                 string wmiQuery = "SELECT * FROM Win32_Printer";
-                System.Management.ManagementObjectSearcher wmiSearcher = new System.Management.ManagementObjectSearcher(wmiQuery);
-                System.Management.ManagementObjectCollection wmiCollection = wmiSearcher.Get();
-                foreach (System.Management.ManagementObject wmiPrinter in wmiCollection)
+                using (System.Management.ManagementObjectSearcher wmiSearcher = new System.Management.ManagementObjectSearcher(wmiQuery))
+                using (System.Management.ManagementObjectCollection wmiCollection = wmiSearcher.Get())
                 {
-                    printers.Add(new Printer(wmiPrinter.Properties["Name"].Value.ToString()));
+                    foreach (System.Management.ManagementObject wmiPrinter in wmiCollection)
+                    {
+                        using (wmiPrinter)
+                        {
+                            printers.Add(new Printer(wmiPrinter.Properties["Name"].Value.ToString()));
+                        }
+                    }
                 }
 
                 return printers;
@@ -229,21 +234,26 @@ namespace PccPlus.Core
                 EnumJobs(hPrinter, firstJob, numJobs, 1, System.IntPtr.Zero, 0, out pcbNeeded, out pcReturned);
 
                 IntPtr pJobStorage = Marshal.AllocHGlobal(pcbNeeded);
-                EnumJobs(hPrinter, firstJob, numJobs, 1, pJobStorage, pcbNeeded, out pcbNeeded, out pcReturned);
-
-                PRINT_JOB_INFO[] jobs = new PRINT_JOB_INFO[pcReturned];
-                int cbStride = Marshal.SizeOf(typeof(PRINT_JOB_INFO));
-                int pTmpStorage = pJobStorage.ToInt32();
-                for (int i = 0; i < pcReturned; i++)
+                try
                 {
-                    jobs[i] = (PRINT_JOB_INFO)Marshal.PtrToStructure(new IntPtr(pTmpStorage), typeof(PRINT_JOB_INFO));
-                    pTmpStorage += cbStride;
+                    EnumJobs(hPrinter, firstJob, numJobs, 1, pJobStorage, pcbNeeded, out pcbNeeded, out pcReturned);
+
+                    PRINT_JOB_INFO[] jobs = new PRINT_JOB_INFO[pcReturned];
+                    int cbStride = Marshal.SizeOf(typeof(PRINT_JOB_INFO));
+                    long pTmpStorage = pJobStorage.ToInt64();
+                    for (int i = 0; i < pcReturned; i++)
+                    {
+                        jobs[i] = (PRINT_JOB_INFO)Marshal.PtrToStructure(new IntPtr(pTmpStorage), typeof(PRINT_JOB_INFO));
+                        pTmpStorage += cbStride;
+                    }
+
+                    return jobs;
                 }
-
-                Marshal.FreeHGlobal(pJobStorage);
-                ClosePrinter(hPrinter);
-
-                return jobs;
+                finally
+                {
+                    Marshal.FreeHGlobal(pJobStorage);
+                    ClosePrinter(hPrinter);
+                }
             }
 
             public PRINTER_STATUS_INFO ActiveStatus()
@@ -264,15 +274,20 @@ namespace PccPlus.Core
                 }
                
                 IntPtr pAddr = Marshal.AllocHGlobal(pcbNeeded);
-                int pcbBytes;
-                GetPrinter(hPrinter, PRINTER_INFO_LEVEL, pAddr, pcbNeeded, out pcbBytes);
+                try
+                {
+                    int pcbBytes;
+                    GetPrinter(hPrinter, PRINTER_INFO_LEVEL, pAddr, pcbNeeded, out pcbBytes);
 
-                PRINTER_STATUS_INFO temp = new PRINTER_STATUS_INFO();
-                Marshal.PtrToStructure(pAddr, temp);
-                Marshal.FreeHGlobal(pAddr);
-                ClosePrinter(hPrinter);
-
-                return temp;
+                    PRINTER_STATUS_INFO temp = new PRINTER_STATUS_INFO();
+                    Marshal.PtrToStructure(pAddr, temp);
+                    return temp;
+                }
+                finally
+                {
+                    Marshal.FreeHGlobal(pAddr);
+                    ClosePrinter(hPrinter);
+                }
             }
     }
 }

@@ -34,6 +34,10 @@ namespace PccPlus.Core
         public void DecreasePriority(Printer aPrinter)
         {
             int index = m_printers.IndexOf(aPrinter);
+            if (index < 0)
+            {
+                return;
+            }
             m_printers.Remove(aPrinter);
             m_printers.Insert(Math.Min(index + 1, m_printers.Count), aPrinter);
         }
@@ -41,6 +45,10 @@ namespace PccPlus.Core
         public void IncreasePriority(Printer aPrinter)
         {
             int index = m_printers.IndexOf(aPrinter);
+            if (index < 0)
+            {
+                return;
+            }
             m_printers.Remove(aPrinter);
             m_printers.Insert(Math.Max(index - 1, 0), aPrinter);
         }

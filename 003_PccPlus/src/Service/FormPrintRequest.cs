@@ -54,6 +54,7 @@ namespace PccPlus.Service
 
         public override int Process(PccPlusConnection aConnection)
         {
+            PccPlusMailMerge merge = null;
             try
             {
                 if (m_mergeDataLength <= 0)
@@ -74,8 +75,6 @@ namespace PccPlus.Service
 
                 PccTemplatePlugIn tPlugIn = Installation().CreatePlugIn(plugInNames);
 
-                PccPlusMailMerge merge = null;
-
                 //setup batch of files to print
                 tPlugIn.FormSetup(template);
                 merge = Installation().CreateMailMerge(template.TemplateFileName());
@@ -86,7 +85,6 @@ namespace PccPlus.Service
                 //merge the job using the mailmerge setup (Word) object
                 tPlugIn.MergeSetup(merge);
                 merge.SetUp(template);
-                tPlugIn.MergeSetup(merge);
                 merge.Merge();
                 tPlugIn.MergeTearDown(merge);
 
@@ -101,9 +99,6 @@ namespace PccPlus.Service
 
                 tPlugIn.FormTearDown();
 
-
-                merge.TearDown();
-
                 return 0;
             }
             catch (System.Runtime.InteropServices.COMException e)
@@ -115,6 +110,14 @@ namespace PccPlus.Service
             {
                 
                 throw new PccPlusPrintServiceException(e.Message, -9);
+            }
+            finally
+            {
+                // Word is quit whether the merge and print succeeded or not.
+                if (merge != null)
+                {
+                    merge.TearDown();
+                }
             }
         }
 
@@ -173,7 +176,7 @@ namespace PccPlus.Service
         {
             requestPeices = RpmsString.CarrotPeices(aString);
 
-            if (requestPeices.Length < 2)
+            if (requestPeices.Length < 4)
             {
                 return false;
             }

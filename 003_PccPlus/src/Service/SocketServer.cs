@@ -90,14 +90,21 @@ namespace PccPlus.Service
 		}
 
 		/// <summary>
-		/// Only consecutive failures count; on the 51st in a row the loop stops.
+		/// Only consecutive failures count; on the 51st in a row the loop stops. The last client, if
+		/// it is still there, is told -1.
 		/// </summary>
 		private void Panic ()
 		{
 			m_panicCount++;
 			if (m_panicCount > 50) {
 				operational = false;
-				m_activeConnection.WriteResponseCode (-1);
+				if (m_activeConnection != null) {
+					try {
+						m_activeConnection.WriteResponseCode (-1);
+					} catch (Exception e) {
+						log.Debug ("The last client is gone", e);
+					}
+				}
 			}
 		}
 
