@@ -113,7 +113,7 @@ namespace PccPlus.Service
             }
             finally
             {
-                // Word is quit whether the merge and print succeeded or not.
+                // The merge quits Word (or Publisher) whether the merge and print succeeded or not.
                 if (merge != null)
                 {
                     merge.TearDown();
