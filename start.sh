@@ -9,7 +9,7 @@ mkdir -p "$STUB_PRINTERS"
 cd "$root/out"
 # Pedb opens its chart images under a fixed Windows folder, which under mono is a file-name prefix
 # in the working directory: put the placeholders there under those names.
-prefix=$(sed -n 's/.*string imagePath = @"\(.*\)";.*/\1/p' "$root/002_PccPlusPlugInPedb/src/Pedb.cs")
+prefix=$(sed -n 's/.*string imagePath = @"\(.*\)";.*/\1/p' "$root/PccPlusPlugInPedb/src/Pedb.cs")
 for gif in data/*.gif; do cp "$gif" "$prefix\\$(basename "$gif")"; done
 if [ -n "${DISPLAY:-}" ]; then exec mono PccPlusWinApplication.exe; fi
 exec xvfb-run -a mono PccPlusWinApplication.exe
