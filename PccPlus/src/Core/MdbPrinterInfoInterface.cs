@@ -30,7 +30,6 @@ namespace PccPlus.Core
 			//Query db
 			cnn.Open();
 			OdbcDataAdapter da = new OdbcDataAdapter();
-			DataSet ds = new DataSet();
 			DataTable groups = new DataTable();
 			DataTable printers = new DataTable();
 

@@ -79,9 +79,7 @@ namespace PccPlus.Core
 
             if (Printers().Count > nextindex)
             {
-                Printer r =  Printers()[nextindex] as Printer;
-                
-                return r;
+                return Printers()[nextindex] as Printer;
             }
 
             return null;

@@ -142,7 +142,7 @@ namespace PccPlus.Service {
 			var chars = Encoding.ASCII.GetChars(new byte[] { 30 });
 			if (aString.IndexOfAny(chars) == -1) {
 				var messageParts = aString.Split('\n');
-				requestPeices = RpmsString.CarrotPeices(messageParts[0].ToString().Trim());
+				requestPeices = RpmsString.CarrotPeices(messageParts[0].Trim());
 				if (requestPeices.Length < 2)
 					return false;
 				m_mergeDataList = new MergeDataList();
