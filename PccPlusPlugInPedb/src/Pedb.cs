@@ -80,10 +80,10 @@ namespace PccPlus.PlugIn.Pedb
 
             Image graphImage;
             Image bmiAndFocGraphImage;
-            Image noGraphImage;
+            Image bmiGraphImage;
             Graphics graphObject;
             Graphics bmiAndFocGraphObject;
-            Graphics noGraphObject;
+            Graphics bmiGraphObject;
             Font aFont = new Font("tahoma", 10, FontStyle.Bold);
             Brush aBrush = Brushes.Black;
             Pen aPen = new Pen(aBrush, 1);
@@ -140,7 +140,7 @@ namespace PccPlus.PlugIn.Pedb
                 String wtPoint;
                 float graphAge;
                 float wtPointFloat;
-                String fwPoint;
+                String focOrBmiPoint;
 
                 try
                 {
@@ -154,7 +154,7 @@ namespace PccPlus.PlugIn.Pedb
                             heightAgePoint = float.Parse(dataPoint[1]);
                             heightPoint = dataPoint[2];
                             wtPoint = dataPoint[4];
-                            fwPoint = dataPoint[6];
+                            focOrBmiPoint = dataPoint[6];
 
                             // Pixel x from age, e.g. age 10 gives 44 + 89.5 = 133.5.
                             graphAge = 44 + (heightAgePoint * 8.95f);
@@ -181,15 +181,15 @@ namespace PccPlus.PlugIn.Pedb
                                 graphObject.DrawLine(aPen, graphAge + 4, wtPointFloat + 4,
                                     graphAge - 6, wtPointFloat - 6);
                             }
-                            if (includeHcForBmi & fwPoint.Length > 0)
+                            if (includeHcForBmi & focOrBmiPoint.Length > 0)
                             {
-                                wtPointFloat = float.Parse(fwPoint);
+                                float foc = float.Parse(focOrBmiPoint);
                                 // The circumference chart has its own scale, e.g. age 10 gives x =
                                 // 118.5 and value 40 gives y = 825 - 591.6 = 233.4.
                                 graphAge = 41 + (heightAgePoint * 7.75f);
-                                var heightPointFloat = 825f - (wtPointFloat * 14.79f);
+                                var focPointFloat = 825f - (foc * 14.79f);
                                 aPen.Brush = Brushes.Black;
-                                DrawCircle(bmiAndFocGraphObject, aPen, graphAge, heightPointFloat, 3);
+                                DrawCircle(bmiAndFocGraphObject, aPen, graphAge, focPointFloat, 3);
                             }
                         }
                     }
@@ -240,9 +240,8 @@ namespace PccPlus.PlugIn.Pedb
                 bmiAndFocGraphFilename = noGraph;
             }
 
-            // Despite the name, this holds the BMI chart unless the sex is unrecognised.
-            noGraphImage = LoadGifImage(imagePath + @"\" + bmiAndFocGraphFilename);
-            noGraphObject = Graphics.FromImage(noGraphImage);
+            bmiGraphImage = LoadGifImage(imagePath + @"\" + bmiAndFocGraphFilename);
+            bmiGraphObject = Graphics.FromImage(bmiGraphImage);
 
             graphImage = LoadGifImage(imagePath + @"\" + whGraphFilename);
             graphObject = Graphics.FromImage(graphImage);
@@ -268,7 +267,7 @@ namespace PccPlus.PlugIn.Pedb
                         var pointAge = float.Parse(dataPoint[1]);
                         var heightPoint = dataPoint[2];
                         var wtPoint = dataPoint[4];
-                        var fwPoint = dataPoint[6];
+                        var focOrBmiPoint = dataPoint[6];
 
                         // Only records with age above 22 go on the weight/length chart, while BMI
                         // points below are plotted for every record.
@@ -299,16 +298,16 @@ namespace PccPlus.PlugIn.Pedb
 
                         }
 
-                        if (fwPoint.Length > 0)
+                        if (focOrBmiPoint.Length > 0)
                         {
                             // Age 60 gives -4.8 + 78.65 = 73.85 px, and value 16 below gives 538 -
                             // 232.6 = 305.4 px.
                             var graphAge = -4.8f + (pointAge * 15.73f / 12);
-                            var wtPointFloat = float.Parse(fwPoint);
-                            var heightPointFloat = 538f - (wtPointFloat * 14.54f);
+                            var bmi = float.Parse(focOrBmiPoint);
+                            var bmiPointFloat = 538f - (bmi * 14.54f);
                             aPen.Brush = Brushes.Black;
                             aPen.Width = 2;
-                            DrawCircle(noGraphObject, aPen, graphAge, heightPointFloat, 3);
+                            DrawCircle(bmiGraphObject, aPen, graphAge, bmiPointFloat, 3);
                         }
                     }
 
@@ -316,19 +315,19 @@ namespace PccPlus.PlugIn.Pedb
                     // in its place.
                     if (age < 24)
                     {
-                        noGraphObject.Dispose();
-                        noGraphImage.Dispose();
-                        noGraphImage = LoadGifImage(imagePath + @"\" + noGraph);
+                        bmiGraphObject.Dispose();
+                        bmiGraphImage.Dispose();
+                        bmiGraphImage = LoadGifImage(imagePath + @"\" + noGraph);
                     }
                 }
                 catch (Exception e)
                 {
-                    noGraphObject.Dispose();
-                    noGraphImage.Dispose();
+                    bmiGraphObject.Dispose();
+                    bmiGraphImage.Dispose();
                     graphObject.Dispose();
                     graphImage.Dispose();
-                    noGraphImage = LoadGifImage(imagePath + @"\" + bmiAndFocGraphFilename);
-                    noGraphObject = Graphics.FromImage(noGraphImage);
+                    bmiGraphImage = LoadGifImage(imagePath + @"\" + bmiAndFocGraphFilename);
+                    bmiGraphObject = Graphics.FromImage(bmiGraphImage);
 
                     graphImage = LoadGifImage(imagePath + @"\" + whGraphFilename);
                     graphObject = Graphics.FromImage(graphImage);
@@ -338,9 +337,9 @@ namespace PccPlus.PlugIn.Pedb
                 }
 
                 graphImage.Save(imagePath + @"\WHGraph.bmp", System.Drawing.Imaging.ImageFormat.Bmp);
-                noGraphImage.Save(imagePath + @"\FOCnBMI.bmp", System.Drawing.Imaging.ImageFormat.Bmp);
-                noGraphObject.Dispose();
-                noGraphImage.Dispose();
+                bmiGraphImage.Save(imagePath + @"\FOCnBMI.bmp", System.Drawing.Imaging.ImageFormat.Bmp);
+                bmiGraphObject.Dispose();
+                bmiGraphImage.Dispose();
                 graphObject.Dispose();
                 graphImage.Dispose();
                 aFont.Dispose();

@@ -221,9 +221,8 @@ namespace PccPlus.Core
             public PRINT_JOB_INFO[] ActiveJobs()
             {
                 IntPtr hPrinter;
-                const int PRINTER_ENUM_LOCAL = 0x00000002;
                 const int firstJob = 0;
-                const int numJobs = PRINTER_ENUM_LOCAL;
+                const int numJobs = 2;
                 int pcbNeeded;
                 int pcReturned;
 
@@ -279,9 +278,9 @@ namespace PccPlus.Core
                     int pcbBytes;
                     GetPrinter(hPrinter, PRINTER_INFO_LEVEL, pAddr, pcbNeeded, out pcbBytes);
 
-                    PRINTER_STATUS_INFO temp = new PRINTER_STATUS_INFO();
-                    Marshal.PtrToStructure(pAddr, temp);
-                    return temp;
+                    PRINTER_STATUS_INFO status = new PRINTER_STATUS_INFO();
+                    Marshal.PtrToStructure(pAddr, status);
+                    return status;
                 }
                 finally
                 {
