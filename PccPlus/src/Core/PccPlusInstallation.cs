@@ -199,7 +199,7 @@ namespace PccPlus.Core
 		
 		public PccTemplatePlugIn CreateDefaultTemplatePlugIn()
 		{
-			return (PccTemplatePlugIn)new PccDefaultFormProcessor();
+			return new PccDefaultFormProcessor();
 		}
 
 		public PccPlusTemplate CreateTemplate(string aTemplateName)
@@ -511,7 +511,7 @@ namespace PccPlus.Core
 			// Age limit in ticks is hours × 3600 s × 10,000,000 ticks per second, e.g. the default
 			// 4 hours gives 144,000,000,000 ticks.
 			long youngestJob = ((long)m_stickyJobVacuumAgeInHours) * 60 * 60;
-			youngestJob = youngestJob * 10000000;
+			youngestJob = youngestJob * TimeSpan.TicksPerSecond;
 			ICollection list = _stickyPrinters.Values;
 			// The table is rebuilt from the old values, keeping only jobs younger than the limit.
 			_stickyPrinters = new Hashtable();

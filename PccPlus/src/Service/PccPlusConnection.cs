@@ -65,7 +65,7 @@ namespace PccPlus.Service {
 		public bool SendResponse(String aString) {
 			int i = 0;
 			bool complete = false;
-			Write("START^" + aString.Length);
+			Write(PccPlusProtocol.START_MSG + "^" + aString.Length);
 			while (!complete) {
 				var response = ReadBlock();
 				if (response.Equals("1")) { //1 == Not Finished
@@ -75,7 +75,7 @@ namespace PccPlus.Service {
 						i = i + sendLength;
 					}
 					else {
-						Write("STOP");
+						Write(PccPlusProtocol.STOP_MSG);
 						complete = true;
 					}
 				}
