@@ -30,7 +30,7 @@ namespace Microsoft.Office.Interop.Publisher
 
     public class Document
     {
-        private readonly Application publisher;
+        internal readonly Application publisher;
         internal readonly string text;
         public MailMerge MailMerge { get; }
 
@@ -38,7 +38,7 @@ namespace Microsoft.Office.Interop.Publisher
         {
             publisher = aPublisher;
             text = aText;
-            MailMerge = new MailMerge(this, aPublisher);
+            MailMerge = new MailMerge(this);
         }
 
         public void PrintOut()
@@ -54,13 +54,11 @@ namespace Microsoft.Office.Interop.Publisher
     public class MailMerge
     {
         private readonly Document main;
-        private readonly Application publisher;
         private string dataSource;
 
-        internal MailMerge(Document aMain, Application aPublisher)
+        internal MailMerge(Document aMain)
         {
             main = aMain;
-            publisher = aPublisher;
         }
 
         public void OpenDataSource(string bstrDataSource)
@@ -72,7 +70,7 @@ namespace Microsoft.Office.Interop.Publisher
         /// <summary>Merges into a new publication.</summary>
         public Document Execute(bool Pause)
         {
-            return new Document(publisher, StubOffice.Merge(main.text, dataSource));
+            return new Document(main.publisher, StubOffice.Merge(main.text, dataSource));
         }
     }
 }

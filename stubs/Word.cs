@@ -83,7 +83,7 @@ namespace Microsoft.Office.Interop.Word
 
     public class Document
     {
-        private readonly Application word;
+        internal readonly Application word;
         internal readonly string text;
         public MailMerge MailMerge { get; }
 
@@ -91,7 +91,7 @@ namespace Microsoft.Office.Interop.Word
         {
             word = aWord;
             text = aText;
-            MailMerge = new MailMerge(this, aWord);
+            MailMerge = new MailMerge(this);
             Activate();
         }
 
@@ -131,13 +131,11 @@ namespace Microsoft.Office.Interop.Word
     public class MailMerge
     {
         private readonly Document main;
-        private readonly Application word;
         private string dataSource;
 
-        internal MailMerge(Document aMain, Application aWord)
+        internal MailMerge(Document aMain)
         {
             main = aMain;
-            word = aWord;
         }
 
         public void OpenDataSource(string Name, ref object o1, ref object o2, ref object o3, ref object o4, ref object o5,
@@ -159,7 +157,7 @@ namespace Microsoft.Office.Interop.Word
         /// <summary>The merged document becomes the ActiveDocument.</summary>
         public void Execute(ref object Pause)
         {
-            new Document(word, StubOffice.Merge(main.text, dataSource));
+            new Document(main.word, StubOffice.Merge(main.text, dataSource));
         }
     }
 }
